@@ -125,7 +125,7 @@ namespace WpfTriangelo {
 		}
 
 		protected override Size MeasureOverride(Size availableSize) {
-			if (!mSizeChange)
+			if (!mSizeChange && !double.IsInfinity(availableSize.Height) && !double.IsInfinity(availableSize.Width))
 				return availableSize;
 			mSizeChange = false;
 
@@ -136,8 +136,8 @@ namespace WpfTriangelo {
 				desiredSize.Width += child.DesiredSize.Width;
 				desiredSize.Height += child.DesiredSize.Height;
 			}
-			// With unbounded space, such as inside a scroll viewer, the summed child sizes are
-			// returned instead.
+			// With unbounded space, such as inside a scroll viewer, the children are measured on every
+			// pass and their summed sizes are returned instead, as a measure may not return infinity.
 			if (double.IsInfinity(availableSize.Height) || double.IsInfinity(availableSize.Width))
 				return desiredSize;
 			else
