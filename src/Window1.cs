@@ -12,21 +12,21 @@ using System.Globalization;
 namespace WpfTriangelo {
 
 	class Stone {
-		int a, b, c;
+		int top, left, right;
 
 		public int Top {
-			get { return a; }
-			set { a = value; }
+			get { return top; }
+			set { top = value; }
 		}
 
 		public int Left {
-			get { return b; }
-			set { b = value; }
+			get { return left; }
+			set { left = value; }
 		}
 
 		public int Right {
-			get { return c; }
-			set { c = value; }
+			get { return right; }
+			set { right = value; }
 		}
 	}
 
